@@ -18,8 +18,8 @@ namespace Pribetix.WinUI.Common
         /// WAL journaling with a 20 second busy timeout lets several processes read and write
         /// Language.db3 in the application folder at the same time.
         /// </summary>
-        private string dbPath = string.Concat("Data Source=", Application.StartupPath,
-                                              "\\Language.db3;PRAGMA journal_mode=WAL;timeout=20");
+        private string dbPath = string.Concat("Data Source=", System.IO.Path.Combine(Application.StartupPath, "Language.db3"),
+                                              ";Journal Mode=WAL;BusyTimeout=20000");
 
         private string compCode;
         private string appName;
