@@ -141,8 +141,7 @@ namespace Pribetix.Tests
             view.Columns.Add(new GridColumn { Caption = " ", FieldName = "Qty" });
             var report = new GridView();
             report.Columns.Add(new GridColumn { Caption = "", FieldName = "Price" });
-            var translate = new WinTranslate(App, "Notice", "E", Comp);
-            translate.CloseDbConnect();
+            var translate = Closed("E");
 
             translate.TranslateGridControl("FrmGrid", new GridControl { MainView = view });
             WinTranslate.TranslateRptGridControl(new GridControl { MainView = report }, "R1");
@@ -178,8 +177,7 @@ namespace Pribetix.Tests
         [Fact]
         public void XlateTextAndWord_TakeTheFirstOfFourLevels()
         {
-            var translate = new WinTranslate(App, "Notice", "E", Comp);
-            translate.CloseDbConnect();
+            var translate = Closed("E");
             var texts = new[] { "One", "two;tail", " three ", "four", "five", "" };
 
             translate.XlateText("FrmLevels", texts);
@@ -192,10 +190,8 @@ namespace Pribetix.Tests
         [Fact]
         public void Language_C_ReadsChineseAndAnyOtherReadsOtherText()
         {
-            var chinese = new WinTranslate(App, "Notice", "C", Comp);
-            chinese.CloseDbConnect();
-            var other = new WinTranslate(App, "Notice", "E", Comp);
-            other.CloseDbConnect();
+            var chinese = Closed("C");
+            var other = Closed("E");
 
             Assert.Equal("C-Hello", chinese.XlateWord("FrmLangC", "Hello"));
             Assert.Equal("T-Hello", other.XlateWord("FrmLangE", "Hello"));
@@ -204,8 +200,7 @@ namespace Pribetix.Tests
         [Fact]
         public void XlateMessage_FillsTheParametersOfTheCompanysMessage()
         {
-            var translate = new WinTranslate(App, "Notice", "E", Comp);
-            translate.CloseDbConnect();
+            var translate = Closed("E");
 
             Assert.Equal("Saved 3 of 5", translate.XlateMessage("M001", "3,5"));
             Assert.Equal("Delete Tom?", translate.XlateMessage("M002", " Tom "));
@@ -214,8 +209,7 @@ namespace Pribetix.Tests
         [Fact]
         public void XlateMessage_RegistersAnUnknownCode()
         {
-            var translate = new WinTranslate(App, "Notice", "E", Comp);
-            translate.CloseDbConnect();
+            var translate = Closed("E");
 
             Assert.Equal("M404", translate.XlateMessage("M404", ""));
             Assert.Equal(1L, Scalar("select count(*) from Message where COMP_CODE='***' and MsgID='M404' and CnMsg='M404' and OthMsg='M404'"));
@@ -224,8 +218,7 @@ namespace Pribetix.Tests
         [Fact]
         public void ShowMessage_ShowsTheTranslatedMessageAndReturnsTheButton()
         {
-            var translate = new WinTranslate(App, "Notice", "E", Comp);
-            translate.CloseDbConnect();
+            var translate = Closed("E");
             string caption = null;
             var timer = new Timer { Interval = 200 };
             timer.Tick += (sender, e) =>
@@ -244,6 +237,17 @@ namespace Pribetix.Tests
             timer.Dispose();
             Assert.Equal(DialogResult.No, result);
             Assert.Equal("T-Notice", caption);
+        }
+
+        /// <summary>
+        /// A WinTranslate whose constructor transaction is already closed, so that its own writes
+        /// (grid captions, new message codes) do not wait for that transaction's lock.
+        /// </summary>
+        static WinTranslate Closed(string langType)
+        {
+            var translate = new WinTranslate(App, "Notice", langType, Comp);
+            translate.CloseDbConnect();
+            return translate;
         }
 
         static void Row(string comp, string app, string form, string item, string text)
