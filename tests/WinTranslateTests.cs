@@ -2,6 +2,7 @@ using System.ComponentModel;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using DevExpress.XtraBars;
 using DevExpress.XtraBars.Ribbon;
@@ -26,6 +27,9 @@ namespace Pribetix.Tests
 
         static WinTranslateTests()
         {
+            // xunit starts its first System.Threading.Timer as the program ends; under Mono that can
+            // meet the runtime's shutdown and abort the run after every test passed. Start one now.
+            Task.Delay(1).Wait();
             Exec("delete from LangXlate; delete from Message;");
             foreach (var word in new[] { "Caption", "Label", "Split", "Group", "Check", "Uc", "Column", "Tool", "Tip",
                 "Ribbon", "RibbonHint", "Menu", "SubMenu", "Ctx", "Bar", "BarHint", "Save" })
