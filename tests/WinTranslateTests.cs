@@ -143,15 +143,20 @@ namespace Pribetix.Tests
             var view = new GridView();
             view.Columns.Add(new GridColumn { Caption = "Amount", FieldName = "amt" });
             view.Columns.Add(new GridColumn { Caption = " ", FieldName = "Qty" });
+            var later = new GridView();
+            later.Columns.Add(new GridColumn { Caption = "Amount" });
             var report = new GridView();
             report.Columns.Add(new GridColumn { Caption = "", FieldName = "Price" });
-            var translate = Closed("E");
+            var translate = new WinTranslate(App, "Notice", "E", Comp);
 
             translate.TranslateGridControl("FrmGrid", new GridControl { MainView = view });
+            translate.TranslateForm("FrmGrid", new Form { Text = "GridForm" });
+            translate.TranslateGridControl("FrmGrid", new GridControl { MainView = later });
             WinTranslate.TranslateRptGridControl(new GridControl { MainView = report }, "R1");
 
-            Assert.Equal(new[] { "T-Amount", "T-L4" }, view.Columns.Select(column => column.Caption));
+            Assert.Equal(new[] { "T-Amount", "T-L4", "T-Amount" }, view.Columns.Concat(later.Columns).Select(column => column.Caption));
             Assert.Equal(1L, Scalar("select count(*) from LangXlate where Comp_code='***' and AppName='***' and FormName='' and ItemName='Amount'"));
+            Assert.Equal(1L, Scalar("select count(*) from LangXlate where AppName=? and FormName='FrmGrid' and ItemName='GridForm'", App));
             Assert.Equal("Price", report.Columns[0].Caption);
         }
 
@@ -245,7 +250,7 @@ namespace Pribetix.Tests
 
         /// <summary>
         /// A WinTranslate whose constructor transaction is already closed, so that its own writes
-        /// (grid captions, new message codes) do not wait for that transaction's lock.
+        /// (new message codes) do not wait for that transaction's lock.
         /// </summary>
         static WinTranslate Closed(string langType)
         {

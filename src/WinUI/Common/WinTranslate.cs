@@ -130,8 +130,9 @@ namespace Pribetix.WinUI.Common
         /// <summary>
         /// Column captions, or field names when a caption is blank, are recorded under application
         /// '***' with no form. They are then translated with the form's lookup chain and written
-        /// back by index. It uses its own connection and transaction and closes them before
-        /// translating.
+        /// back by index. While the constructor's transaction is still open they are recorded in it,
+        /// for TranslateForm or CloseDbConnect to commit; otherwise it uses its own connection and
+        /// transaction and closes them before translating.
         /// </summary>
         public void TranslateGridControl(string formName, GridControl grid)
         {
@@ -139,9 +140,13 @@ namespace Pribetix.WinUI.Common
             var gv = grid.MainView as DevExpress.XtraGrid.Views.Grid.GridView;
 
             if (gv == null) return;
-            dbConnect = new SQLiteConnection(dbPath);
-            dbConnect.Open();
-            dbTransation = dbConnect.BeginTransaction();
+            var ownConnect = dbTransation.Connection == null;
+            if (ownConnect)
+            {
+                dbConnect = new SQLiteConnection(dbPath);
+                dbConnect.Open();
+                dbTransation = dbConnect.BeginTransaction();
+            }
 
             var columnsCaption = new string[gv.Columns.Count];
             for (var i = 0; i < columnsCaption.Length; i++)
@@ -151,7 +156,7 @@ namespace Pribetix.WinUI.Common
                 columnsCaption[i] = caption;
                 InsertToDb("***", "", caption, caption);
             }
-            CloseDbConnect();
+            if (ownConnect) CloseDbConnect();
             XlateText(formName, columnsCaption);
             for (var i = 0; i < columnsCaption.Length; i++)
             {
