@@ -1139,7 +1139,7 @@ namespace Pribetix.WinUI.Common
         {
              string Caption = XlateWord(AppName, title);
                   string msg = XlateMessage(msgCode, msgAdd);
-            DialogResult result = DevExpress.XtraEditors.XtraMessageBox.Show(msg, Caption, buttonsType, MessageBoxIcon.None);
+            DialogResult result = DevExpress.XtraEditors.XtraMessageBox.Show(msg, Caption, buttonsType, iconType);
             return result;
         }
 
@@ -1164,7 +1164,7 @@ namespace Pribetix.WinUI.Common
         {
              string Caption = XlateWord(AppName, msgTitle);
                   string msg = XlateMessage(msgCode, msgAdd);
-            DialogResult result = DevExpress.XtraEditors.XtraMessageBox.Show(msg, Caption, buttonsType, MessageBoxIcon.None);
+            DialogResult result = DevExpress.XtraEditors.XtraMessageBox.Show(msg, Caption, buttonsType, iconType);
             return result;
         }
 
@@ -1173,7 +1173,7 @@ namespace Pribetix.WinUI.Common
         {
              string Caption = XlateWord(AppName, msgTitle);
                   string msg = XlateMessage(msgCode, msgAdd);
-            DialogResult result = DevExpress.XtraEditors.XtraMessageBox.Show(owner, msg, Caption, buttonsType, MessageBoxIcon.None, defaultButton);
+            DialogResult result = DevExpress.XtraEditors.XtraMessageBox.Show(owner, msg, Caption, buttonsType, iconType, defaultButton);
             return result;
         }
 
@@ -1182,7 +1182,7 @@ namespace Pribetix.WinUI.Common
         {
              string Caption = XlateWord(AppName, msgTitle);
                   string msg = XlateMessage(msgCode, msgAdd);
-            DialogResult result = DevExpress.XtraEditors.XtraMessageBox.Show(msg, Caption, buttonsType, MessageBoxIcon.None, defaultButton);
+            DialogResult result = DevExpress.XtraEditors.XtraMessageBox.Show(msg, Caption, buttonsType, iconType, defaultButton);
             return result;
         }
         #endregion
