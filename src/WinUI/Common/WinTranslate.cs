@@ -807,7 +807,7 @@ namespace Pribetix.WinUI.Common
             }
             if (!frmTable.ContainsKey(formName))
             {
-                if (langType == "C")
+                if (langType.ToUpper() == "C")
                     sql = "SELECT FormName,ItemName,CNText FROM LangXlate WHERE AppName=@AppName and FormName = @FormName and Comp_code ='***'";
                 else
                     sql = "SELECT FormName,ItemName,OTHText FROM LangXlate WHERE AppName=@AppName and FormName = @FormName and Comp_code ='***'";
@@ -839,7 +839,7 @@ namespace Pribetix.WinUI.Common
                     var comptable = new Hashtable();
                     if (!frmTable.ContainsKey("***" + compCode))
                     {
-                        if (langType == "C") sql = "SELECT FormName,ItemName,CNText FROM LangXlate WHERE AppName='***' and Comp_code =@CompCode";
+                        if (langType.ToUpper() == "C") sql = "SELECT FormName,ItemName,CNText FROM LangXlate WHERE AppName='***' and Comp_code =@CompCode";
                         else sql = "SELECT FormName,ItemName,OTHText FROM LangXlate WHERE AppName='***' and Comp_code =@CompCode";
                         GetfromDB(sql, comptable, new SQLiteParameter("@CompCode", compCode));
                         frmTable.Add("***" + compCode, comptable);
@@ -861,7 +861,7 @@ namespace Pribetix.WinUI.Common
                 var comptable2 = new Hashtable();
                 if (!frmTable.ContainsKey("***"))
                 {
-                    if (langType == "C")
+                    if (langType.ToUpper() == "C")
                         sql = "SELECT FormName,ItemName,CNText FROM LangXlate WHERE AppName='***' and Comp_code ='***'";
                     else
                         sql = "SELECT FormName,ItemName,OTHText FROM LangXlate WHERE AppName='***' and Comp_code ='***'";
@@ -914,7 +914,7 @@ namespace Pribetix.WinUI.Common
             if (!frmTable.ContainsKey(formName))
             {
                 string sql;
-                if (langType == "C")
+                if (langType.ToUpper() == "C")
                     sql = "SELECT FormName,ItemName,CNText FROM LangXlate WHERE AppName=@AppName and FormName = @FormName and Comp_code ='***'";
                 else
                     sql = "SELECT FormName,ItemName,OTHText FROM LangXlate WHERE AppName=@AppName and FormName = @FormName and Comp_code ='***'";
@@ -933,7 +933,7 @@ namespace Pribetix.WinUI.Common
                     string sql;
                     if (!frmTable.ContainsKey("***" + compCode))
                     {
-                        if (langType == "C") sql = "SELECT FormName,ItemName,CNText  FROM LangXlate WHERE AppName='***' and Comp_code =@CompCode";
+                        if (langType.ToUpper() == "C") sql = "SELECT FormName,ItemName,CNText  FROM LangXlate WHERE AppName='***' and Comp_code =@CompCode";
                         else sql = "SELECT FormName,ItemName,OTHText FROM LangXlate WHERE AppName='***' and Comp_code =@CompCode";
                         GetfromDB(sql, comptable, new SQLiteParameter("@CompCode", compCode));
                         frmTable.Add("***" + compCode, comptable);
@@ -947,7 +947,7 @@ namespace Pribetix.WinUI.Common
                 string sql2;
                 if (!frmTable.ContainsKey("***"))
                 {
-                    if (langType == "C") sql2 = "SELECT FormName,ItemName,CNText FROM LangXlate WHERE AppName='***' and Comp_code ='***'";
+                    if (langType.ToUpper() == "C") sql2 = "SELECT FormName,ItemName,CNText FROM LangXlate WHERE AppName='***' and Comp_code ='***'";
                     else sql2 = "SELECT FormName,ItemName,OTHText FROM LangXlate WHERE AppName='***' and Comp_code ='***'";
                     GetfromDB(sql2, compparent);
                     frmTable.Add("***", compparent);
