@@ -232,7 +232,7 @@ namespace Pribetix.WinUI.Common
 
         /// <summary>
         /// The combo box's current text is translated as a whole word. Items are translated by
-        /// position, and an item whose translation is empty keeps its original value.
+        /// position; images, icons and an item whose translation is empty keep their original value.
         /// </summary>
         public void TranslateComboBox(string formName, ComboBox comboBox)
         {
@@ -242,15 +242,15 @@ namespace Pribetix.WinUI.Common
             comboBox.Text = XlateWord(formName, comboBox.Text);
             for (int i = 0; i < count; i++)
             {
-                if ((comboBox.Items[i].GetType() != typeof(System.Drawing.Image))
-                    | (comboBox.Items[i].GetType() != typeof(System.Drawing.Icon)))
+                if (!(comboBox.Items[i] is System.Drawing.Image)
+                    & !(comboBox.Items[i] is System.Drawing.Icon))
                     tmpstr[i] = comboBox.Items[i].ToString();
             }
             XlateText(formName, tmpstr);
 
             for (int i = 0; i < count; i++)
             {
-                if (tmpstr[i] != "") comboBox.Items[i] = tmpstr[i];
+                if (!string.IsNullOrEmpty(tmpstr[i])) comboBox.Items[i] = tmpstr[i];
             }
         }
 
