@@ -34,7 +34,7 @@ namespace Pribetix.WinUI.Common
         static Hashtable frmTable = new Hashtable();
         static Hashtable msgHashtable = new Hashtable();
         private SQLiteConnection dbConnect;
-        private SQLiteTransaction dbTransation;
+        private SQLiteTransaction dbTransaction;
         private int nInsert = 0;
         /// <summary>
         /// Opens the language database and starts the transaction that InsertToDb writes into. It
@@ -48,7 +48,7 @@ namespace Pribetix.WinUI.Common
             this.compCode = compCode;
             dbConnect = new SQLiteConnection(dbPath);
             dbConnect.Open();
-            dbTransation = dbConnect.BeginTransaction();
+            dbTransaction = dbConnect.BeginTransaction();
         }
 
         /// <summary>
@@ -140,12 +140,12 @@ namespace Pribetix.WinUI.Common
             var gv = grid.MainView as DevExpress.XtraGrid.Views.Grid.GridView;
 
             if (gv == null) return;
-            var ownConnect = dbTransation.Connection == null;
+            var ownConnect = dbTransaction.Connection == null;
             if (ownConnect)
             {
                 dbConnect = new SQLiteConnection(dbPath);
                 dbConnect.Open();
-                dbTransation = dbConnect.BeginTransaction();
+                dbTransaction = dbConnect.BeginTransaction();
             }
 
             var columnsCaption = new string[gv.Columns.Count];
@@ -206,9 +206,9 @@ namespace Pribetix.WinUI.Common
         public void CloseDbConnect()
         {
             if (nInsert > 0)
-                dbTransation.Commit();
+                dbTransaction.Commit();
             else
-                dbTransation.Rollback();
+                dbTransaction.Rollback();
             dbConnect.Close();
             dbConnect.Dispose();
         }
@@ -390,7 +390,7 @@ namespace Pribetix.WinUI.Common
                 }
                 else if (ctrl is DevExpress.XtraBars.Ribbon.RibbonControl)
                 {
-                    TranslateRobbon(FormName, ctrl);
+                    TranslateRibbon(FormName, ctrl);
                 }
                 else if (ctrl is ListView)
                 {
@@ -511,33 +511,33 @@ namespace Pribetix.WinUI.Common
         /// 翻译主设置
         /// </summary>
         /// <param name="ctrl"></param>
-        private void TranslateRobbon(string formName, Control ctrl)
+        private void TranslateRibbon(string formName, Control ctrl)
         {
             if (ctrl is DevExpress.XtraBars.Ribbon.RibbonControl)
             {
-                DevExpress.XtraBars.Ribbon.RibbonControl robbon = ctrl as DevExpress.XtraBars.Ribbon.RibbonControl;
-                var ctrlTexts = new string[robbon.Items.Count];
-                var tipTexts = new string[robbon.Items.Count];
+                DevExpress.XtraBars.Ribbon.RibbonControl ribbon = ctrl as DevExpress.XtraBars.Ribbon.RibbonControl;
+                var ctrlTexts = new string[ribbon.Items.Count];
+                var tipTexts = new string[ribbon.Items.Count];
 
-                for (int i = 0; i < robbon.Items.Count; i++)
+                for (int i = 0; i < ribbon.Items.Count; i++)
                 {
-                    if (robbon.Items[i] is DevExpress.XtraBars.BarButtonItem)
+                    if (ribbon.Items[i] is DevExpress.XtraBars.BarButtonItem)
                     {
-                        ctrlTexts[i] = robbon.Items[i].Caption;
-                        InsertToDb(appName, formName, robbon.Items[i].Caption, robbon.Items[i].Caption);
-                        tipTexts[i] = robbon.Items[i].Hint;
+                        ctrlTexts[i] = ribbon.Items[i].Caption;
+                        InsertToDb(appName, formName, ribbon.Items[i].Caption, ribbon.Items[i].Caption);
+                        tipTexts[i] = ribbon.Items[i].Hint;
                     }
                 }
 
                 XlateText(formName, ctrlTexts);
                 XlateText(formName, tipTexts);
 
-                for (int i = 0; i < robbon.Items.Count; i++)
+                for (int i = 0; i < ribbon.Items.Count; i++)
                 {
-                    if (robbon.Items[i] is DevExpress.XtraBars.BarButtonItem)
+                    if (ribbon.Items[i] is DevExpress.XtraBars.BarButtonItem)
                     {
-                        robbon.Items[i].Caption = ctrlTexts[i];
-                        robbon.Items[i].Hint = tipTexts[i];
+                        ribbon.Items[i].Caption = ctrlTexts[i];
+                        ribbon.Items[i].Hint = tipTexts[i];
                     }
                 }
             }
