@@ -326,7 +326,7 @@ namespace Pribetix.WinUI.Common
             }
 
             string[] ctrlTexts = new string[controls.Count];
-            MenuItem[] updCtrls = new MenuItem[controls.Count]; ;
+            MenuItem[] updCtrls = new MenuItem[controls.Count];
 
             for (int i = 0; i < ctrlTexts.Length; i++)
             {
@@ -371,12 +371,10 @@ namespace Pribetix.WinUI.Common
         /// Picks a translation path by control type, handling the context menu first. Exceptions
         /// are logged and swallowed so one control cannot stop the form from loading.
         /// </summary>
-        private void TranslateControl(Control pCtrl, string FormName)
+        private void TranslateControl(Control ctrl, string FormName)
         {
             try
             {
-                Control ctrl = pCtrl;
-
                 if (ctrl.ContextMenu != null)
                 {
                     foreach (MenuItem mi in ctrl.ContextMenu.MenuItems)
@@ -555,14 +553,13 @@ namespace Pribetix.WinUI.Common
                 var captionList = new System.Collections.Generic.List<string>();
                 var tipsList = new System.Collections.Generic.List<string>();
 
-                Form frmTmp = ctrl;
-                if (frmTmp.Container == null) return;
+                if (ctrl.Container == null) return;
 
-                for (int i = 0; i < frmTmp.Container.Components.Count; i++)
+                for (int i = 0; i < ctrl.Container.Components.Count; i++)
                 {
-                    if (frmTmp.Container.Components[i] is BarManager)
+                    if (ctrl.Container.Components[i] is BarManager)
                     {
-                        BarManager bar = (BarManager)frmTmp.Container.Components[i];
+                        BarManager bar = (BarManager)ctrl.Container.Components[i];
                         for (int j = 0; j < bar.Items.Count; j++)
                         {
                             if (bar.Items[j] is BarButtonItem)
@@ -579,11 +576,11 @@ namespace Pribetix.WinUI.Common
                 XlateText(formName, captionArray);
                 XlateText(formName, tipsArray);
                 var n = 0;
-                for (int i = 0; i < frmTmp.Container.Components.Count; i++)
+                for (int i = 0; i < ctrl.Container.Components.Count; i++)
                 {
-                    if (frmTmp.Container.Components[i] is BarManager)
+                    if (ctrl.Container.Components[i] is BarManager)
                     {
-                        BarManager bar = (BarManager)frmTmp.Container.Components[i];
+                        BarManager bar = (BarManager)ctrl.Container.Components[i];
                         for (int j = 0; j < bar.Items.Count; j++)
                         {
                             if (bar.Items[j] is BarButtonItem)
@@ -674,7 +671,7 @@ namespace Pribetix.WinUI.Common
             if (string.IsNullOrEmpty(ctrlName)) return;
             var dataFind = false;
             //中文提升到通用级 2013-04-09
-            var sql = "select FormName FROM LangXlate WHERE AppName=@AppName and ItemName = @ItemName and FormName = @FormName and Comp_code ='***'"; ;
+            var sql = "select FormName FROM LangXlate WHERE AppName=@AppName and ItemName = @ItemName and FormName = @FormName and Comp_code ='***'";
             // With no form name the row is looked up at the fully shared level, application '***'
             // and company '***'.
             if (string.IsNullOrEmpty(FormName))
@@ -1091,7 +1088,7 @@ namespace Pribetix.WinUI.Common
                 added = msgAdd.Split(splitchar);
                 for (int i = 1; i <= added.Length; i++)
                 {
-                    resultStr = resultStr.Replace("%%" + i, added[i - 1]); ;
+                    resultStr = resultStr.Replace("%%" + i, added[i - 1]);
                 }
             }
 
