@@ -695,13 +695,13 @@ namespace Pribetix.WinUI.Common
                 sql = "select FormName FROM LangXlate WHERE AppName='***' and ItemName = @ItemName and Comp_code ='***'";
                 cmd.CommandText = sql;
                 rd = cmd.ExecuteReader();
-                var ff = false;
+                var sharedFind = false;
                 if (rd.Read())
                 {
-                    ff = true;
+                    sharedFind = true;
                 }
                 rd.Close();
-                if (ff)
+                if (sharedFind)
                 {
                     sql = "delete from langxlate WHERE AppName=@AppName and ItemName = @ItemName and FormName = @FormName and Comp_code ='***'";
                     cmd.CommandText = sql;
